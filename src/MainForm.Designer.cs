@@ -44,7 +44,7 @@ namespace SelreZo
             // 
             this.lblFile.BackColor = System.Drawing.Color.Transparent;
             resources.ApplyResources(this.lblFile, "lblFile");
-            this.lblFile.ForeColor = System.Drawing.Color.Transparent;
+            this.lblFile.ForeColor = System.Drawing.Color.White;
             this.lblFile.Name = "lblFile";
             this.lblFile.Click += new System.EventHandler(this.lblFile_Click);
             // 
@@ -74,7 +74,7 @@ namespace SelreZo
             // 
             this.btnUpdate.FlatAppearance.BorderColor = System.Drawing.Color.Goldenrod;
             resources.ApplyResources(this.btnUpdate, "btnUpdate");
-            this.btnUpdate.ForeColor = System.Drawing.Color.Transparent;
+            this.btnUpdate.ForeColor = System.Drawing.Color.White;
             this.btnUpdate.Name = "btnUpdate";
             this.btnUpdate.UseVisualStyleBackColor = true;
             this.btnUpdate.Click += new System.EventHandler(this.btnUpdate_Click);

@@ -19,8 +19,8 @@ namespace SelreZo
 {
     public partial class MainForm : Form
     {
-        private const string PatchBaseUrl = "http://203.0.113.10/patch/";
-        private const string ManifestUrl = PatchBaseUrl + "manifest.json";
+        private static readonly string PatchBaseUrl = Environment.GetEnvironmentVariable("SELREZO_PATCH_URL") ?? "http://203.0.113.10/patch/";
+        private static readonly string ManifestUrl = PatchBaseUrl + "manifest.json";
 
         private static PrivateFontCollection _fonts = new PrivateFontCollection();
         private Panel logPanel;
@@ -64,7 +64,7 @@ namespace SelreZo
         }
 
 
-        private readonly string InstallRoot = @"C:\World Of UO";
+        private readonly string InstallRoot = Environment.GetEnvironmentVariable("SELREZO_INSTALL_ROOT") ?? @"C:\World Of UO";
 
         private static readonly HttpClient _http = new HttpClient(new HttpClientHandler
         {
@@ -93,7 +93,7 @@ namespace SelreZo
         private const string DiscordUrl = "https://discord.gg/INVITE_CODE";
 
 
-        private const string LauncherInfoUrl = PatchBaseUrl + "launcher/launcher.json";
+        private static readonly string LauncherInfoUrl = PatchBaseUrl + "launcher/launcher.json";
 
         // ================= FORM =================
         public MainForm()
@@ -426,7 +426,7 @@ namespace SelreZo
 
             byte[] buf = new byte[64 * 1024];
             long bytesTotal = 0;
-            long lastTick = Environment.TickCount64;
+            long lastTick = Environment.TickCount;
 
             while (true)
             {
