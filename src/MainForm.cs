@@ -280,7 +280,7 @@ namespace SelreZo
             try
             {
                 // 1️⃣ SELF UPDATE KONTROLÜ
-                if (await TrySelfUpdateAsync()) return;
+                if (EnableSelfUpdate && await TrySelfUpdateAsync()) return;
 
                 // 2️⃣ NORMAL PATCH
                 await RunSmartPatchAsync();
@@ -324,6 +324,9 @@ namespace SelreZo
 
             if (manifest == null || manifest.files == null || manifest.files.Count == 0)
                 throw new InvalidOperationException("Manifest boş veya hatalı.");
+
+            if (EnableCleanup)
+                CleanupClientFilesNotInManifest(manifest);
 
             int totalFiles = manifest.files.Count;
             int checkedFiles = 0;

@@ -64,6 +64,13 @@ namespace SelreZo.Tests
             return (T)form.Controls.Find(name, true).Single();
         }
 
+        public static string Read(string root, string relative) =>
+            File.ReadAllText(Path.Combine(root, relative.Replace('/', Path.DirectorySeparatorChar)));
+
+        public static Button Button(Control parent, string text) =>
+            parent.Controls.OfType<Button>().FirstOrDefault(b => b.Text == text) ??
+            parent.Controls.Cast<Control>().Select(c => Button(c, text)).FirstOrDefault(b => b != null);
+
         public static string Status(Control form) => Find<Label>(form, "lblFile").Text;
 
         public static bool PlayEnabled(Control form) => Find<Button>(form, "btnPlay").Enabled;
