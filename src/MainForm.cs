@@ -228,12 +228,14 @@ namespace SelreZo
 
         private void btnInstall_Click(object sender, EventArgs e)
         {
-
+            if (!_isPatching)
+                _ = Task.Run(RunPipelineSafeAsync);
         }
 
         private void btnUpdate_Click(object sender, EventArgs e)
         {
-
+            if (!_isPatching)
+                _ = Task.Run(RunPipelineSafeAsync);
         }
 
         private void button3_Click(object sender, EventArgs e)

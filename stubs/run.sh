@@ -7,6 +7,7 @@ dotnet build SelreZo.slnx -v q -nologo
 rm -rf run/patch
 mkdir -p run/patch run/install
 cp -r stubs/patch/. run/patch/
+cp stubs/MelnoVia/bin/Debug/net48/MelnoVia.exe run/patch/client/MelnoVia.exe
 mono stubs/PatchServer/bin/Debug/net48/PatchServer.exe "$port" run/patch &
 server=$!
 trap 'kill $server' EXIT

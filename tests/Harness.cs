@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -70,6 +71,30 @@ namespace SelreZo.Tests
         public static Button Button(Control parent, string text) =>
             parent.Controls.OfType<Button>().FirstOrDefault(b => b.Text == text) ??
             parent.Controls.Cast<Control>().Select(c => Button(c, text)).FirstOrDefault(b => b != null);
+
+        // Raises a protected event method, as a click or key press on the control would.
+        public static void Raise(Control control, string method, EventArgs e) =>
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
+
+        // Runs an action that opens a message box, answers the box with OK from a timer and returns its caption.
+        public static string AnswerBox(Action open)
+        {
+            string caption = null;
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm));
+                    if (box == null) return;
+                    timer.Stop();
+                    caption = box.Text;
+                    box.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                open();
+            }
+            return caption;
+        }
 
         public static string Status(Control form) => Find<Label>(form, "lblFile").Text;
 
