@@ -659,7 +659,8 @@ namespace SelreZo
                 return false; // update info alınamadı -> normal akış
             }
 
-            if (info == null || string.IsNullOrWhiteSpace(info.version) || string.IsNullOrWhiteSpace(info.exe))
+            if (info == null || string.IsNullOrWhiteSpace(info.version) || string.IsNullOrWhiteSpace(info.exe) ||
+                string.IsNullOrWhiteSpace(info.sha256))
                 return false;
 
             var remoteVer = SafeVersion(info.version);

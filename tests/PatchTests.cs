@@ -96,9 +96,9 @@ namespace SelreZo.Tests
         }
 
         [Fact]
-        public void Same_version_or_wrong_hash_leaves_the_launcher_and_patches_on()
+        public void Same_version_or_wrong_or_missing_hash_leaves_the_launcher_and_patches_on()
         {
-            foreach (var (version, sha) in new[] { ("1.0.0", ""), ("2.0.0", "00") })
+            foreach (var (version, sha) in new[] { ("1.0.0", ""), ("2.0.0", "00"), ("2.0.0", "") })
             {
                 using (new PatchServer(Harness.Port, Patch(version, sha, "")))
                 using (var form = Harness.Open(Harness.NewRoot()))
