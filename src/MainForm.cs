@@ -392,6 +392,11 @@ namespace SelreZo
 
                     Directory.CreateDirectory(Path.GetDirectoryName(localPath)!);
                     await DownloadToFileAsync(PatchBaseUrl + f.path, tmpPath).ConfigureAwait(false);
+                    if (!Sha256File(tmpPath).Equals(f.sha256, StringComparison.OrdinalIgnoreCase))
+                    {
+                        File.Delete(tmpPath);
+                        throw new InvalidDataException("Hash uyuşmuyor: " + f.path);
+                    }
 
                     try { if (File.Exists(localPath)) File.Delete(localPath); } catch { }
                     File.Move(tmpPath, localPath);
@@ -599,6 +604,9 @@ namespace SelreZo
                 return InstallRoot;
 
             string rel = relative.Replace("/", Path.DirectorySeparatorChar.ToString());
+            string root = Path.GetFullPath(InstallRoot).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(Path.Combine(InstallRoot, rel)).StartsWith(root, StringComparison.Ordinal))
+                throw new InvalidOperationException("Manifest yolu kurulum klasörünün dışında: " + relative);
             return Path.Combine(InstallRoot, rel);
         }
 

@@ -57,6 +57,35 @@ namespace SelreZo.Tests
             }
         }
 
+        [Fact]
+        public void Manifest_path_outside_the_install_folder_or_a_wrong_hash_installs_nothing()
+        {
+            var outside = Harness.Write(Harness.NewRoot(), "outside.dat", "server");
+            var lastWrite = DateTime.UtcNow.AddDays(-3);
+            File.SetLastWriteTimeUtc(outside, lastWrite);
+            string sha;
+            using (var h = SHA256.Create())
+                sha = BitConverter.ToString(h.ComputeHash(File.ReadAllBytes(outside))).Replace("-", "");
+
+            // An absolute path, and the client exe with a hash that its bytes do not have.
+            foreach (var (path, size, hash) in new[] { (outside, 1, sha), ("client/MelnoVia.exe", 10, "00") })
+            {
+                var patch = Harness.NewRoot();
+                Harness.Write(patch, "client/MelnoVia.exe", "server exe");
+                Harness.Write(patch, "manifest.json",
+                    "{ \"files\": [ { \"path\": \"" + path + "\", \"size\": " + size + ", \"sha256\": \"" + hash + "\" } ] }");
+                var root = Harness.NewRoot();
+
+                using (new PatchServer(Harness.Port, patch))
+                using (var form = Harness.Open(root))
+                {
+                    Assert.Equal("Bağlantı yok – client eksik", Harness.Status(form));
+                    Assert.Empty(Directory.GetFiles(root, "*", SearchOption.AllDirectories));
+                    Assert.Equal(lastWrite, File.GetLastWriteTimeUtc(outside));
+                }
+            }
+        }
+
         private static string Patch(string version, string sha256, string args)
         {
             var patch = Harness.NewRoot();

@@ -1,5 +1,6 @@
 // Stand-in for the patch server: a plain HTTP file server on 127.0.0.1 that serves one folder
-// under /patch/ and builds manifest.json from that folder's files on each request.
+// under /patch/ and builds manifest.json from that folder's files on each request, unless the folder
+// holds a manifest.json of its own.
 using System;
 using System.IO;
 using System.Linq;
@@ -49,7 +50,7 @@ namespace SelreZo.Stubs
                 var rel = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath.Substring("/patch/".Length));
                 var path = Path.Combine(_root, rel.Replace('/', Path.DirectorySeparatorChar));
                 byte[] body;
-                if (rel == "manifest.json")
+                if (rel == "manifest.json" && !File.Exists(path))
                     body = Encoding.UTF8.GetBytes(Manifest());
                 else if (File.Exists(path))
                     body = File.ReadAllBytes(path);
