@@ -51,7 +51,7 @@ namespace SelreZo
                             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(fontData.Length);
                             System.Runtime.InteropServices.Marshal.Copy(fontData, 0, ptr, fontData.Length);
                             _fonts.AddMemoryFont(ptr, fontData.Length);
-                            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(ptr);
+                            // ptr serbest bırakılmaz: koleksiyon bu belleği yaşadığı sürece kullanır
                         }
                     }
                 }
@@ -454,7 +454,9 @@ namespace SelreZo
                 string localPath = Path.Combine(InstallRoot, "client", "MelnoVia.exe");
 
                 // İndir + yaz
-                await DownloadToFileAsync(remoteUrl, localPath).ConfigureAwait(false);
+                await DownloadToFileAsync(remoteUrl, localPath + ".tmp").ConfigureAwait(false);
+                try { if (File.Exists(localPath)) File.Delete(localPath); } catch { }
+                File.Move(localPath + ".tmp", localPath);
 
                 InvokeUI(() =>
                 {
