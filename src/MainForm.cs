@@ -48,8 +48,8 @@ namespace SelreZo
                         {
                             byte[] fontData = new byte[s.Length];
                             s.Read(fontData, 0, fontData.Length);
-                            IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(fontData.Length);
-                            System.Runtime.InteropServices.Marshal.Copy(fontData, 0, ptr, fontData.Length);
+                            IntPtr ptr = Marshal.AllocCoTaskMem(fontData.Length);
+                            Marshal.Copy(fontData, 0, ptr, fontData.Length);
                             _fonts.AddMemoryFont(ptr, fontData.Length);
                             // ptr serbest bırakılmaz: koleksiyon bu belleği yaşadığı sürece kullanır
                         }
@@ -71,7 +71,7 @@ namespace SelreZo
             AutomaticDecompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate
         });
 
-        private readonly JsonSerializerOptions _json = new()
+        private readonly JsonSerializerOptions _jsonOptions = new()
         {
             PropertyNameCaseInsensitive = true
         };
@@ -322,7 +322,7 @@ namespace SelreZo
             EnsureDirectories();
 
             var json = await _http.GetStringAsync(ManifestUrl);
-            var manifest = JsonSerializer.Deserialize<PatchManifest>(json, _json);
+            var manifest = JsonSerializer.Deserialize<PatchManifest>(json, _jsonOptions);
 
             if (manifest == null || manifest.files == null || manifest.files.Count == 0)
                 throw new InvalidOperationException("Manifest boş veya hatalı.");
@@ -662,7 +662,7 @@ namespace SelreZo
             try
             {
                 var json = await _http.GetStringAsync(LauncherInfoUrl).ConfigureAwait(false);
-                info = JsonSerializer.Deserialize<LauncherInfo>(json, _json);
+                info = JsonSerializer.Deserialize<LauncherInfo>(json, _jsonOptions);
             }
             catch
             {
