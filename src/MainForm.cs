@@ -688,12 +688,9 @@ namespace SelreZo
 
             await DownloadToFileAsync(PatchBaseUrl + info.exe, newExePath).ConfigureAwait(false);
 
-            if (!string.IsNullOrWhiteSpace(info.sha256))
-            {
-                var got = Sha256File(newExePath);
-                if (!got.Equals(info.sha256, StringComparison.OrdinalIgnoreCase))
-                    return false;
-            }
+            var got = Sha256File(newExePath);
+            if (!got.Equals(info.sha256, StringComparison.OrdinalIgnoreCase))
+                return false;
 
             // Bat script: exe kilitlendi, launcher kapanınca overwrite edeceğiz
             var bat = Path.Combine(tmpDir, "update.cmd");
